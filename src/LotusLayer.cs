@@ -958,8 +958,8 @@ namespace LotusNotesAgent
                                 // The COM objects are released as soon as the note id is copied
                                 // out, so that the native note open in ConvertToMIME does not run
                                 // while these wrappers are still held.
-                                Marshal.ReleaseComObject(notesDocument);
-                                Marshal.ReleaseComObject(notesCollectionEntry);
+                                if (Marshal.IsComObject(notesDocument)) Marshal.ReleaseComObject(notesDocument);
+                                if (Marshal.IsComObject(notesCollectionEntry)) Marshal.ReleaseComObject(notesCollectionEntry);
 
                                 //Make sure this document is a mime email
                                 try
@@ -1032,7 +1032,7 @@ namespace LotusNotesAgent
                                 string entryCreationDt = notesDocument.Created.ToString();
                                 string strAppointmentType = GetNotesField(notesDocument, "AppointmentType");
 
-                                Marshal.ReleaseComObject(notesDocument);
+                                if (Marshal.IsComObject(notesDocument)) Marshal.ReleaseComObject(notesDocument);
                                 notesDocument = null;
                                 notesCollectionEntry = null;
                                 string emlString = "";
