@@ -25,7 +25,7 @@ namespace LotusNotesAgent
         {
             public int Compare(object x, object y)
             {
-                return -Comparer.Default.Compare(x, y);
+                return -System.Collections.Comparer.Default.Compare(x, y);
             }
         }
     }
