@@ -104,5 +104,9 @@ namespace LotusNotesAgent
         public static UInt32 OPEN_RAW_MIME_PART = 0x2000000;
         public static UInt32 OPEN_RAW_MIME = (OPEN_RAW_RFC822_TEXT | OPEN_RAW_MIME_PART);
         public static UInt16 NULL = 0;
+        public static UInt16 NOERROR = 0;
+        public static UInt16 TRUE = 1;
+        public static UInt16 FALSE = 0;
+        public static UInt16 UPDATE_FORCE = 0x0001;
     }
 }
