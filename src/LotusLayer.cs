@@ -81,7 +81,7 @@ namespace LotusNotesAgent
         {
             ObjectId = objectId;
             _apiCall = apiCall;
-            _folderPrefix = $"{ChunkFolder}\\{ _apiCall.AppSettings.ProjectId + "_" + ObjectId}\\";
+            _folderPrefix = $"{ChunkFolder}{Path.DirectorySeparatorChar}{ _apiCall.AppSettings.ProjectId + "_" + ObjectId}{Path.DirectorySeparatorChar}";
             _migratedItems = migratedItems;
 
             EmailAddress = email;
