@@ -65,12 +65,7 @@ namespace LotusNotesAgent
         public object Pop()
         {
             object result = InnerList[0];
-            InnerList[0] = InnerList[InnerList.Count - 1];
-            InnerList.RemoveAt(InnerList.Count - 1);
-            if (InnerList.Count > 0)
-            {
-                Update(0);
-            }
+            RemoveAt(0);
             return result;
         }
 
