@@ -50,6 +50,7 @@ namespace LotusNotesAgent
 
 
         private static List<LotusNotesUser> _contactDictionnary;
+        private static readonly object _contactDictionnaryLock = new object();
         private static DateTime _contactDictionnaryAge;
 
         private LotusAgentConfiguration _configuration;
@@ -102,9 +103,9 @@ namespace LotusNotesAgent
             if (_contactDictionnary != null)
                 return;
 
-            // This locks on the instance, so two instances can both load at once; the second check
-            // only guards callers on the same instance.
-            lock (this)
+            // One instance loads at a time; the list is published only once it is filled, so the
+            // fast path above never sees a partial list.
+            lock (_contactDictionnaryLock)
             {
                 if (_contactDictionnary != null)
                     return; //getting the monitor one more time after loading to limit the impact
@@ -135,7 +136,7 @@ namespace LotusNotesAgent
                         throw new Exception("Unable to locate the User Lookup view in the Domino Directory!");
 
                     vec = directoryView.AllEntries;
-                    _contactDictionnary = new List<LotusNotesUser>();
+                    var contactDictionnary = new List<LotusNotesUser>();
                     for (var i = 1; i <= vec.Count; i++)
                     {
                         try
@@ -173,12 +174,12 @@ namespace LotusNotesAgent
                                 // Only the first address per full name is kept, since later ones
                                 // match by full name; lookups by name then give that first
                                 // address.
-                                if (_contactDictionnary.Where(c => c.FullName == fullname).FirstOrDefault() == null)
+                                if (contactDictionnary.Where(c => c.FullName == fullname).FirstOrDefault() == null)
                                 {
                                     var mailFileName = (string)doc.GetItemValue("mailfile")[0];
                                     var mailServerName = (string)doc.GetItemValue("mailserver")[0];
                                     var lotusNotesUser = new LotusNotesUser { Email = em.ToLower(), FullName = fullname, MailFileName = mailFileName, MailServerName = mailServerName };
-                                    _contactDictionnary.Add(lotusNotesUser);
+                                    contactDictionnary.Add(lotusNotesUser);
                                 }
                             }
                         }
@@ -188,8 +189,9 @@ namespace LotusNotesAgent
                         }
                     }
 
-                    // The load time is recorded even when the loop stopped early on exit or
-                    // skipped entries after errors.
+                    // The list and its load time are kept even when the loop stopped early on exit
+                    // or skipped entries after errors.
+                    _contactDictionnary = contactDictionnary;
                     _contactDictionnaryAge = System.DateTime.Now;
                 }
                 catch
@@ -322,15 +324,23 @@ namespace LotusNotesAgent
                 return true;
             }
 
-            InitSession(archiveDefinition.NSFFilePath, archiveDefinition.DominoServer);
-            LogMessage("Check if archive exists for mailbox : " + archiveDefinition.NSFFilePath + " on " + archiveDefinition.DominoServer, "MigrateMailbox");
+            try
+            {
+                InitSession(archiveDefinition.NSFFilePath, archiveDefinition.DominoServer);
+                LogMessage("Check if archive exists for mailbox : " + archiveDefinition.NSFFilePath + " on " + archiveDefinition.DominoServer, "MigrateMailbox");
 
-            NotesDatabase NotesDB = _session.GetDatabase(archiveDefinition.DominoServer, archiveDefinition.NSFFilePath);
-
-
-            CloseSession();
-            return NotesDB != null;
-
+                NotesDatabase NotesDB = _session.GetDatabase(archiveDefinition.DominoServer, archiveDefinition.NSFFilePath);
+                return NotesDB != null;
+            }
+            catch (Exception)
+            {
+                // InitSession throws when the archive database can't be opened.
+                return false;
+            }
+            finally
+            {
+                CloseSession();
+            }
 
         }
         internal override void InitSession(string nsfFile = "", string serverName = "")
@@ -1964,12 +1974,13 @@ namespace LotusNotesAgent
                     }
                     int iRepeatInterval;
                     int.TryParse(strRepeatInterval, out iRepeatInterval);
-                    if (iRepeatInterval != 0)
+                    // A custom repeat unit ("c") has instance dates only and no rule.
+                    if (iRepeatInterval != 0 && recurrencePattern != null)
                     {
                         recurrencePattern.Interval = iRepeatInterval;
                     }
 
-                    if (!String.IsNullOrEmpty(strRepeatFor))
+                    if (!String.IsNullOrEmpty(strRepeatFor) && recurrencePattern != null)
                     {
                         int iRepeatFor;
                         int.TryParse(strRepeatFor, out iRepeatFor);
@@ -1979,9 +1990,9 @@ namespace LotusNotesAgent
                         }
                         
                     }
-                    // An end date is applied only when no repeat count was set, since a rule holds
-                    // either a count or an end date.
-                    if (!String.IsNullOrEmpty(strRepeatUntil) && recurrencePattern.Count == 0)
+                    // An end date is applied only when no repeat count was set (the library's unset
+                    // count is negative), since a rule holds either a count or an end date.
+                    if (!String.IsNullOrEmpty(strRepeatUntil) && recurrencePattern != null && recurrencePattern.Count <= 0)
                     {
                         try
                         {

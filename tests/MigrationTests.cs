@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using MimeKit;
@@ -128,7 +129,43 @@ namespace LotusNotesAgent.Tests
                 world.Migrate(1, new List<LotusMailbox> { new LotusMailbox { Email = Email, DominoServer = "CN=mail01/O=Example", NSFFilePath = @"archive\missing.nsf" } });
 
                 Assert.Equal("Error", world.JobState(1).Status);
+                Assert.Contains(world.Platform.Traces, t => t.Contains(@"Invalid Archive : archive\missing.nsf"));
                 Assert.Empty(world.Uploaded(1));
+            }
+        }
+
+        [Fact]
+        public void JobsStartedTogetherBothFindTheMailFileInTheDirectory()
+        {
+            using (TestWorld world = new TestWorld(Job(1, mails: true), Job(2, mails: true)))
+            {
+                // A directory long enough to be read while the second job starts, its user last.
+                List<object> people = Enumerable.Range(0, 10000).Select(i => Document((0x1000 + i).ToString("X"), "",
+                    Item("InternetAddress", $"user{i}@example.com"), Item("FullName", "User " + i), Item("MailFile", "none"), Item("MailServer", ""))).ToList();
+                people.Add(Document("900", "", Item("InternetAddress", Email), Item("FullName", "John Doe"), Item("MailFile", "one"), Item("MailServer", "")));
+                world.UseNotesData(Database("names.nsf", new[] { View("($VIMPeople)", Enumerable.Range(0, 10000).Select(i => (0x1000 + i).ToString("X")).Concat(new[] { "900" }).ToArray()) }, people.ToArray()),
+                    Database("one", new[] { View("($Inbox)", "100") }, Mail("100", "In")));
+                // The directory is cached for the process: read it anew for this test only.
+                FieldInfo directory = typeof(LotusLayer).GetField("_contactDictionnary", BindingFlags.NonPublic | BindingFlags.Static);
+                object sampleDirectory = directory.GetValue(null);
+                directory.SetValue(null, null);
+                try
+                {
+                    Task first = Task.Run(() => world.Migrate(1));
+                    while (directory.GetValue(null) == null && !first.IsCompleted)
+                    {
+                        Thread.Yield();
+                    }
+                    world.Migrate(2);
+                    first.Wait();
+                }
+                finally
+                {
+                    directory.SetValue(null, sampleDirectory);
+                }
+
+                Assert.Equal("Scheduled", world.JobState(1).Status);
+                Assert.Equal("Scheduled", world.JobState(2).Status);
             }
         }
 

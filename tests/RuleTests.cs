@@ -52,22 +52,28 @@ namespace LotusNotesAgent.Tests
             using (TestWorld world = new TestWorld(job))
             {
                 world.UseNotesData(Database("calendar",
-                    new[] { View("($Calendar)", "200", "204", "208", "20C", "210", "214") },
+                    new[] { View("($Calendar)", "200", "204", "208", "20C", "210", "214", "218") },
                     Appointment("200", "", "Standup", "2026-04-01T09:00:00"),
                     Appointment("204", "", "Standup", "2026-04-01T09:00:00"),
                     Appointment("208", "", "Already there", "2026-04-01T11:00:00"),
                     Appointment("20C", "UNID214", "Gym", "2026-04-02T10:00:00", Item("OrgRepeat", "1"), Item("RepeatUnit", "D")),
                     Appointment("210", "UNID214", "Gym", "2026-04-04T10:00:00", Item("OrgRepeat", "1"), Item("RepeatUnit", "D")),
                     Appointment("214", "", "Gym", "2026-04-02T10:00:00", Item("OrgRepeat", "1"), Item("RepeatUnit", "D"), Item("RepeatInterval", "2"),
-                        Item("RepeatUntil", "2026-04-10T00:00:00", "DATETIMES"), Item("ApptUNID", "UNID214"))));
+                        Item("RepeatUntil", "2026-04-10T00:00:00", "DATETIMES"), Item("ApptUNID", "UNID214")),
+                    Appointment("218", "", "Review", "2026-05-01T10:00:00", Item("OrgRepeat", "1"), Item("RepeatUnit", "C"), Item("RepeatInterval", "1"),
+                        Item("RepeatUntil", "2026-05-08T00:00:00", "DATETIMES"), Item("RepeatInstanceDates", new[] { "2026-05-01T10:00:00", "2026-05-08T10:00:00" }, "DATETIMES"), Item("ApptUNID", "UNID218"))));
 
                 world.Migrate(1, sharedMailbox: Shared("calendar"));
 
                 List<JToken> events = world.Items(1, ".appointments");
-                Assert.Equal(new[] { "Gym", "Standup" }, events.Select(e => (string)e["Title"]).OrderBy(t => t));
+                Assert.Equal(new[] { "Gym", "Review", "Standup" }, events.Select(e => (string)e["Title"]).OrderBy(t => t));
                 JToken series = events.Single(e => (string)e["Title"] == "Gym");
                 Assert.Equal("UNID214", (string)series["ID"]);
                 Assert.Contains("RRULE:FREQ=DAILY;INTERVAL=2;UNTIL=20260410T000000\r\n", (string)series["ICSEvent"]);
+                // A custom repeat has its own dates and no rule.
+                string custom = (string)events.Single(e => (string)e["Title"] == "Review")["ICSEvent"];
+                Assert.Contains("RDATE:20260501T100000,20260508T100000\r\n", custom);
+                Assert.DoesNotContain("RRULE", custom);
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Ical.Net 4: an RRULE. Count 0 and Until DateTime.MinValue mean "not set".
+// Stand-in for Ical.Net 4: an RRULE. Count int.MinValue and Until DateTime.MinValue mean "not set".
 using System;
 using System.Collections.Generic;
 using Ical.Net.Serialization.DataTypes;
@@ -29,7 +29,7 @@ namespace Ical.Net.DataTypes
 
         public int Interval { get; set; } = 1;
 
-        public int Count { get; set; }
+        public int Count { get; set; } = int.MinValue;
 
         public DateTime Until { get; set; }
 
