@@ -219,6 +219,7 @@ namespace LotusNotesAgent
                             {
                                 foreach (LotusMailbox archive in ArchiveList)
                                 {
+                                    if (ShouldExit()) break;
                                     try
                                     {
 
@@ -270,6 +271,12 @@ namespace LotusNotesAgent
                                
                         }
 
+                        if (ShouldExit())
+                        {
+                            this._apiCall.UpdateMigrationStatus(ObjectId, JobStatus.Stop).Wait();
+                            return;
+                        }
+
                         // Dumpcompleted is recorded before the upload starts. If the process stops
                         // during upload, the next run skips the dump and goes straight to
                         // uploading whatever chunk files are still on disk.
@@ -296,13 +303,13 @@ namespace LotusNotesAgent
                         }
                         catch (Exception ex)
                         {
-                            // A failure to schedule is only written to the console. The flag is
-                            // still reset and no Error status is sent.
+                            // A failure to schedule ends the job in Error with the flag left at
+                            // UploadCompleted, so the next run only schedules.
                             Console.WriteLine("Error during UpdateMigrationStatus : " + ex.Message);
+                            throw;
                         }
                         // After scheduling succeeds the flag is reset to NotStarted, so a later
-                        // run of this user starts a full new migration. The Dumpcompleted branch
-                        // does not reset the flag, so a resumed run leaves it at UploadCompleted.
+                        // run of this user starts a full new migration; resumed runs do the same.
                         SetFailureFlag(FailureFlag.NotStarted);
                         break;
                     case FailureFlag.Dumpcompleted:
@@ -328,13 +335,16 @@ namespace LotusNotesAgent
                         catch (Exception ex)
                         {
                             Console.WriteLine("Error during UpdateMigrationStatus : " + ex.Message);
+                            throw;
                         }
+                        SetFailureFlag(FailureFlag.NotStarted);
                         break;
                    
                     case FailureFlag.UploadCompleted:
                         LogMessage("Upload done (status UploadCompleted, starting job on platform", "MigrateMailbox");
                         //Mise a jour du statut (planifié pour démarrer la migration)
                         this._apiCall.UpdateMigrationStatus(ObjectId, JobStatus.Scheduled).Wait();
+                        SetFailureFlag(FailureFlag.NotStarted);
                         break;
                 }
             }
@@ -501,7 +511,7 @@ namespace LotusNotesAgent
         internal abstract void CloseSession();
 
         [DllImport("kernel32.dll")]
-        public static extern bool SetProcessWorkingSetSize(IntPtr proc, int min, int max);
+        public static extern bool SetProcessWorkingSetSize(IntPtr proc, IntPtr min, IntPtr max);
         /// <summary>
         /// Flush memory from process
         /// </summary>
@@ -511,7 +521,7 @@ namespace LotusNotesAgent
             GC.WaitForPendingFinalizers();
             // Passing -1 for both sizes asks Windows to trim the working set of the process. It
             // runs after a full collection so that freed managed memory is released as well.
-            SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
+            SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, new IntPtr(-1), new IntPtr(-1));
         }
 
         internal void SetFailureFlag(FailureFlag failureFlag)
@@ -552,15 +562,17 @@ namespace LotusNotesAgent
         {
 
             // Every file under _folderPrefix is uploaded, including anything in the "out"
-            // subfolder. The chunk list files are written there only after this listing is taken,
-            // so they are not part of this loop.
+            // subfolder. This run's chunk list files are written there only after this listing is
+            // taken, so only lists left by an earlier failed upload are part of this loop.
             var files = Directory.GetFiles(_folderPrefix, "*.*", SearchOption.AllDirectories);
 
             //Upload des fichiers
             var message = string.Empty;
+            var uploadFailed = false;
             foreach (var file in files)
             {
                 LogMessage(string.Format("Uploading file {0}...", file), "UploadChunks");
+                var uploaded = false;
                 // Each file gets at most three attempts. A successful upload sets retry to 0,
                 // which ends the loop after this pass. The 2 second sleep below still runs once
                 // after success and after every failed attempt.
@@ -574,6 +586,7 @@ namespace LotusNotesAgent
                             LogMessage(string.Format("Uploading file {0} done", file), "UploadChunks");
                             //Suppression du fichier
                             retry = 0;
+                            uploaded = true;
                             // Only a confirmed upload deletes the local chunk, so files that fail
                             // all three attempts stay on disk. A later run in the Dumpcompleted
                             // state picks them up again because that run lists the folder anew.
@@ -591,6 +604,7 @@ namespace LotusNotesAgent
 
                     Thread.Sleep(2000);
                 }
+                uploadFailed |= !uploaded;
             }
 
             message = string.Empty;
@@ -602,9 +616,10 @@ namespace LotusNotesAgent
                 // directly both here and when the directory is created.
                 string chunkListFile = string.Format(@"{0}out\{1}.chunkList", _folderPrefix, emailAddress);
                 File.WriteAllText(chunkListFile, content);
+                var listUploaded = false;
                 try
                 {
-                    this._apiCall.UploadChunk(ObjectId, chunkListFile, out message);
+                    listUploaded = this._apiCall.UploadChunk(ObjectId, chunkListFile, out message);
                 }
                 catch
                 {
@@ -612,9 +627,11 @@ namespace LotusNotesAgent
                 }
                 try
                 {
-                    File.Delete(chunkListFile);
+                    // A list the platform did not take stays in "out" for the resumed run.
+                    if (listUploaded) File.Delete(chunkListFile);
                 }
                 catch { }
+                uploadFailed |= !listUploaded;
             }
 
             if (ArchiveChunkList.Count > 0)
@@ -624,9 +641,10 @@ namespace LotusNotesAgent
                 // name for the same address.
                 string chunkListFile = string.Format(@"{0}out\{1}.chunkList", _folderPrefix, "Archive_" + emailAddress);
                 File.WriteAllText(chunkListFile, content);
+                var listUploaded = false;
                 try
                 {
-                    this._apiCall.UploadChunk(ObjectId, chunkListFile, out message);
+                    listUploaded = this._apiCall.UploadChunk(ObjectId, chunkListFile, out message);
                 }
                 catch
                 {
@@ -634,9 +652,17 @@ namespace LotusNotesAgent
                 }
                 try
                 {
-                    File.Delete(chunkListFile);
+                    // A list the platform did not take stays in "out" for the resumed run.
+                    if (listUploaded) File.Delete(chunkListFile);
                 }
                 catch { }
+                uploadFailed |= !listUploaded;
+            }
+
+            if (uploadFailed)
+            {
+                // The flag stays at Dumpcompleted, so the next run uploads what is left.
+                throw new Exception("Some chunks could not be uploaded from " + _folderPrefix);
             }
         }
 

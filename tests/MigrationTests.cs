@@ -170,6 +170,44 @@ namespace LotusNotesAgent.Tests
         }
 
         [Fact]
+        public void ChunksThePlatformRefusesStayOnDiskForTheNextRunAndTheJobEndsInError()
+        {
+            using (TestWorld world = new TestWorld(Job(1, mails: true)))
+            {
+                world.UseNotesData(Database("one", new[] { View("($Inbox)", "100") }, Mail("100", "In")));
+                world.Refuse(r => r.RequestUri.AbsolutePath.EndsWith(".chunkList"));
+                LotusMailbox shared = new LotusMailbox { Email = Email, DominoServer = "", NSFFilePath = "one" };
+
+                world.Migrate(1, sharedMailbox: shared);
+
+                Assert.Equal(new[] { "john.doe@example.com_0.emls", "john.doe@example.com_count.emls", "john.doe@example.com_folders.folders" }, world.Uploaded(1));
+                Assert.Equal("Error", world.JobState(1).Status);
+                Assert.Equal("Dumpcompleted", world.JobState(1).FailureFlag);
+
+                // The next run uploads the list left on disk; refused all three times, it stays.
+                world.Migrate(1, sharedMailbox: shared);
+
+                Assert.True(File.Exists(Path.Combine(world.ChunkFolderOf(1), "out", "john.doe@example.com.chunkList")));
+                Assert.Equal("Error", world.JobState(1).Status);
+                Assert.Equal("Dumpcompleted", world.JobState(1).FailureFlag);
+            }
+        }
+
+        [Fact]
+        public void AFailedSchedulingEndsInErrorAndLeavesTheFlagToScheduleAgain()
+        {
+            using (TestWorld world = new TestWorld(Job(1, contacts: true)))
+            {
+                world.Refuse(r => r.RequestUri.AbsolutePath.EndsWith("/status") && r.Content.ReadAsStringAsync().Result == "\"Scheduled\"");
+
+                world.Migrate(1);
+
+                Assert.Equal("Error", world.JobState(1).Status);
+                Assert.Equal("UploadCompleted", world.JobState(1).FailureFlag);
+            }
+        }
+
+        [Fact]
         public void ResumeAfterTheDumpUploadsWhatIsLeftWithoutReadingNotes()
         {
             PlatformJob job = Job(1, mails: true);
@@ -184,7 +222,7 @@ namespace LotusNotesAgent.Tests
                 Assert.Equal(new[] { "john.doe@example.com_7.emls" }, world.Uploaded(1));
                 Assert.Empty(Directory.GetFiles(world.ChunkFolderOf(1)));
                 Assert.Equal("Scheduled", world.JobState(1).Status);
-                Assert.Equal("UploadCompleted", world.JobState(1).FailureFlag);
+                Assert.Equal("NotStarted", world.JobState(1).FailureFlag);
             }
         }
 
@@ -199,6 +237,7 @@ namespace LotusNotesAgent.Tests
 
                 Assert.Empty(world.Uploaded(1));
                 Assert.Equal("Scheduled", world.JobState(1).Status);
+                Assert.Equal("NotStarted", world.JobState(1).FailureFlag);
             }
         }
 
@@ -243,7 +282,7 @@ namespace LotusNotesAgent.Tests
         }
 
         [Fact]
-        public void ExitCommandStopsTheMigrationBeforeItDumps()
+        public void ExitCommandStopsTheMigrationBeforeItDumpsAndWhileArchivesDump()
         {
             using (TestWorld world = new TestWorld(Job(1, mails: true)))
             {
@@ -252,6 +291,22 @@ namespace LotusNotesAgent.Tests
                 work.Perform();
 
                 Assert.Equal("Stop", world.JobState(1).Status);
+                Assert.Empty(world.Uploaded(1));
+            }
+            using (TestWorld world = new TestWorld(Job(1, mails: true)))
+            {
+                WorkItemMigration work = world.Work(1, new List<LotusMailbox> { new LotusMailbox { Email = Email, DominoServer = "CN=mail01/O=Example", NSFFilePath = @"archive\a_jdoe.nsf" } });
+                work.ShouldExit = () =>
+                {
+                    lock (world.Platform.State)
+                    {
+                        return world.Platform.Traces.Any(t => t.Contains("Start dumping archive mailbox"));
+                    }
+                };
+                work.Perform();
+
+                Assert.Equal("Stop", world.JobState(1).Status);
+                Assert.Equal("NotStarted", world.JobState(1).FailureFlag);
                 Assert.Empty(world.Uploaded(1));
             }
         }

@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
 using LotusNotesAgent;
 using MimeKit;
@@ -124,6 +128,26 @@ namespace LotusNotesAgent.Tests
             WorkItemMigration work = Work(objectId, archives, sharedMailbox);
             work.Perform();
             return work;
+        }
+
+        /// <summary>
+        /// From now on the agent's requests that match get a 500, as from a platform that fails.
+        /// </summary>
+        public void Refuse(Func<HttpRequestMessage, bool> refused)
+        {
+            HttpClient client = new HttpClient(new RefusingHandler { Refused = refused, InnerHandler = new HttpClientHandler() }) { BaseAddress = new Uri(Configuration.PlatformUrl) };
+            client.DefaultRequestHeaders.Add(TokenHeader, Token);
+            typeof(ApiCall).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Api, client);
+        }
+
+        private class RefusingHandler : DelegatingHandler
+        {
+            public Func<HttpRequestMessage, bool> Refused;
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                return Refused(request) ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.InternalServerError) { Content = new StringContent("refused") }) : base.SendAsync(request, cancellationToken);
+            }
         }
 
         public string ChunkFolderOf(int objectId)

@@ -1,6 +1,8 @@
 /* Stand-in for kernel32.dll's SetProcessWorkingSetSize, which Mono lacks. Trimming the working
    set is left to the system, so the call only succeeds. */
-int SetProcessWorkingSetSize(void *process, int minimum, int maximum)
+#include <stddef.h>
+
+int SetProcessWorkingSetSize(void *process, size_t minimum, size_t maximum)
 {
     return 1;
 }
