@@ -61,7 +61,7 @@ namespace LotusNotesAgent
         static void Main(string[] args)
         {
             string password = string.Empty;
-            if ((args.Count() > 0) && (args[0] == "-p"))
+            if ((args.Count() > 1) && (args[0] == "-p"))
             {
                 password = args[1];
             }
@@ -316,6 +316,8 @@ namespace LotusNotesAgent
         /// </summary>
         private void DoWork()
         {
+            // Reports free physical memory in megabytes.
+            PerformanceCounter performancecounter = new PerformanceCounter("Memory", "Available MBytes");
             while (true)
             {
                 if (_shouldExit)
@@ -324,8 +326,6 @@ namespace LotusNotesAgent
                     return;
                 }
 
-                // Reports free physical memory in megabytes.
-                PerformanceCounter performancecounter = new PerformanceCounter("Memory", "Available MBytes");
                 float availableMBytes = performancecounter.NextValue();
                 if (availableMBytes < 50)
                 {
@@ -335,10 +335,13 @@ namespace LotusNotesAgent
                     {
                         List<WorkItemMigration> usersToStop = new List<WorkItemMigration>();
                         // Only the first tracked item is taken.
-                        foreach (WorkItemMigration w in _startedByTheAgent)
+                        lock (_startedByTheAgent)
                         {
-                            usersToStop.Add(w);
-                            break;
+                            foreach (WorkItemMigration w in _startedByTheAgent)
+                            {
+                                usersToStop.Add(w);
+                                break;
+                            }
                         }
                         TraceMessage("Stopping Migration", "Agent");
                         StopUser(usersToStop);
@@ -354,7 +357,7 @@ namespace LotusNotesAgent
                 }
                 else
                 {
-                    if (_workStart.Count < _concurrentThreads)
+                    if (_workStart.Count < _workStart.ConcurrentLimit)
                     {
                         try
                         {
@@ -372,12 +375,11 @@ namespace LotusNotesAgent
 
                 if (_workStart.Count > 0)
                 {
-                    List<int> usersRunningOnServer = new List<int>();
+                    List<int> usersRunningOnServer = null;
 
                     try
                     {
-                        // If this call fails the list stays empty, so every started job is then
-                        // stopped below.
+                        // If this call fails the list stays null and no job is stopped below.
                         usersRunningOnServer = _apiCall.GetRunningUsers().Result;
                     }
                     catch (Exception ex)
@@ -388,12 +390,15 @@ namespace LotusNotesAgent
 
                     List<WorkItemMigration> usersToStop = new List<WorkItemMigration>();
 
-                    foreach (WorkItemMigration u in _startedByTheAgent)
+                    lock (_startedByTheAgent)
                     {
-                        if (!usersRunningOnServer.Contains(u.ObjectId))
+                        foreach (WorkItemMigration u in _startedByTheAgent)
                         {
-                            TraceMessage("User to stop found : " + u.EmailAddress, "DoWork");
-                            usersToStop.Add(u);
+                            if (usersRunningOnServer != null && !usersRunningOnServer.Contains(u.ObjectId))
+                            {
+                                TraceMessage("User to stop found : " + u.EmailAddress, "DoWork");
+                                usersToStop.Add(u);
+                            }
                         }
                     }
 
@@ -480,7 +485,10 @@ namespace LotusNotesAgent
 
                 // The item is tracked before it is queued so that reconciliation and
                 // MigrationCompleted can find it by ObjectId.
-                _startedByTheAgent.Add(w);
+                lock (_startedByTheAgent)
+                {
+                    _startedByTheAgent.Add(w);
+                }
                 _workStart.Add(w);
             }
         }
@@ -530,10 +538,14 @@ namespace LotusNotesAgent
         /// </summary>
         private void MigrationCompleted(int objectId)
         {
-            WorkItemMigration workUpload = _startedByTheAgent.Where(w => w.ObjectId == objectId).FirstOrDefault();
-            if (workUpload != null)
+            // Runs on the job's thread, so the list is shared with DoWork under its lock.
+            lock (_startedByTheAgent)
             {
-                _startedByTheAgent.Remove(workUpload);
+                WorkItemMigration workUpload = _startedByTheAgent.Where(w => w.ObjectId == objectId).FirstOrDefault();
+                if (workUpload != null)
+                {
+                    _startedByTheAgent.Remove(workUpload);
+                }
             }
         }
 
@@ -566,7 +578,10 @@ namespace LotusNotesAgent
                         TraceError("StopMigration Error", ex, "StopUser");
                     }
 
-                    _startedByTheAgent.Remove(workItem);
+                    lock (_startedByTheAgent)
+                    {
+                        _startedByTheAgent.Remove(workItem);
+                    }
                 }
                 usersToStop.Clear();
             }

@@ -50,12 +50,23 @@ namespace LotusNotesAgent.Tests
             return process;
         }
 
+        /// <summary>
+        /// What the agent wrote so far; its output is still being appended from other threads.
+        /// </summary>
+        private static string Text(StringBuilder output)
+        {
+            lock (output)
+            {
+                return output.ToString();
+            }
+        }
+
         private static void WaitFor(Func<bool> condition, StringBuilder output)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(120), "Timed out; the agent wrote:\n" + output);
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(120), "Timed out; the agent wrote:\n" + Text(output));
                 Thread.Sleep(100);
             }
         }
@@ -73,7 +84,7 @@ namespace LotusNotesAgent.Tests
                     {
                         WaitFor(() => world.JobState(1).Status == "Scheduled", output);
                         agent.StandardInput.WriteLine("exit");
-                        WaitFor(() => output.ToString().Contains("Stopping agent (60 seconds)"), output);
+                        WaitFor(() => Text(output).Contains("Stopping agent (60 seconds)"), output);
                     }
                     finally
                     {
@@ -81,7 +92,7 @@ namespace LotusNotesAgent.Tests
                     }
                 }
 
-                Assert.Contains("Local agent started", output.ToString());
+                Assert.Contains("Local agent started", Text(output));
                 Assert.Equal("Pending", leftWorking.Status);
                 Assert.Contains("john.doe@example.com.chunkList", world.Uploaded(1));
                 Assert.Contains("Archive_john.doe@example.com.chunkList", world.Uploaded(1));
@@ -107,7 +118,35 @@ namespace LotusNotesAgent.Tests
                         agent.Kill();
                     }
                 }
-                Assert.Contains("User to stop found : john.doe@example.com", output.ToString());
+                Assert.Contains("User to stop found : john.doe@example.com", Text(output));
+            }
+        }
+
+        [Fact]
+        public void WithOneThreadTheNextJobWaitsForTheRunningOne()
+        {
+            using (TestWorld world = new TestWorld(Job(1, mails: true, appointments: true, contacts: true, status: "Pending"), Job(2, mails: true, status: "Pending")))
+            {
+                // The platform refuses job 1's uploads, which keeps it running past the next cycle.
+                Directory.CreateDirectory(Path.Combine(world.Folder, "uploads"));
+                File.WriteAllText(Path.Combine(world.Folder, "uploads", "1"), "");
+                world.Configuration.LotusAgentConfiguration.Threads = 1;
+                StringBuilder output = new StringBuilder();
+                using (Process agent = StartAgent(world, "sample-password", output))
+                {
+                    try
+                    {
+                        WaitFor(() => world.JobState(1).Status == "Working", output);
+                        // The agent polls every 40 seconds.
+                        Thread.Sleep(50000);
+                        Assert.Equal("Working", world.JobState(1).Status);
+                        Assert.Equal("Pending", world.JobState(2).Status);
+                    }
+                    finally
+                    {
+                        agent.Kill();
+                    }
+                }
             }
         }
 
@@ -119,10 +158,10 @@ namespace LotusNotesAgent.Tests
                 StringBuilder output = new StringBuilder();
                 using (Process agent = StartAgent(world, "wrong", output))
                 {
-                    Assert.True(agent.WaitForExit(60000), "The agent did not end; it wrote:\n" + output);
+                    Assert.True(agent.WaitForExit(60000), "The agent did not end; it wrote:\n" + Text(output));
                 }
 
-                Assert.Contains("Main Error Connect", output.ToString());
+                Assert.Contains("Main Error Connect", Text(output));
                 Assert.Equal("Pending", world.JobState(1).Status);
             }
         }
