@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace LotusNotesAgent
 {
@@ -83,10 +84,10 @@ namespace LotusNotesAgent
         public static extern void OSCurrentTIMEDATE(ref ulong current);
 
         [DllImport("nnotes.dll")]
-        public static extern UInt16 OSPathNetConstruct(string portName, string serverName, string fileName, string retPathName);
+        public static extern UInt16 OSPathNetConstruct(string portName, string serverName, string fileName, StringBuilder retPathName);
 
         [DllImport("nnotes.dll")]
-        public static extern UInt16 OSLoadString(uint hNote, UInt16 status, String message, UInt16 bufferLen);
+        public static extern UInt16 OSLoadString(uint hNote, UInt16 status, StringBuilder message, UInt16 bufferLen);
 
         [DllImport("nnotes.dll")]
         public static extern UInt16 NSFItemDelete(UInt32 hNote, string iname, UInt16 nlen);

@@ -96,7 +96,7 @@ namespace LotusNotesAgent
             // With a null Organizer this still yields the bare "mailto:" URI.
             evt.Organizer = new Organizer("mailto:" + Organizer);
             evt.Location = Location;
-            evt.Status = "CONFIRMED";
+            evt.Status = Status == CalendarEventStatus.Cancelled ? "CANCELLED" : "CONFIRMED";
             if (Rule != null)
             {
                 evt.RecurrenceRules.Add(Rule);

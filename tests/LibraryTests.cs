@@ -37,6 +37,7 @@ namespace LotusNotesAgent.Tests
                 Organizer = "john.doe@example.com",
                 EventDate = new DateTime(2026, 3, 2, 14, 0, 0),
                 EventDateTo = new DateTime(2026, 3, 2, 15, 0, 0),
+                Status = CalendarEventStatus.Cancelled,
                 ICSEvent = "BEGIN:VCALENDAR\r\nBEGIN:VEVENT\r\nRRULE:FREQ=WEEKLY;COUNT=4\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n",
                 Recipients = new Collection<CalendarUser>
                 {
@@ -50,6 +51,7 @@ namespace LotusNotesAgent.Tests
 
             Assert.StartsWith("BEGIN:VCALENDAR\r\nBEGIN:VEVENT\r\n", ics);
             Assert.Contains("RRULE:FREQ=WEEKLY;COUNT=4\r\n", ics);
+            Assert.Contains("STATUS:CANCELLED\r\n", ics);
             Assert.Contains("ATTENDEE;CN=Jane;ROLE=REQ-PARTICIPANT;PARTSTAT=NEEDS-ACTION:mailto:jane.roe@example.com\r\n", ics);
             Assert.Contains("PARTSTAT=ACCEPTED:mailto:bob@example.com\r\n", ics);
         }
