@@ -140,10 +140,11 @@ namespace LotusNotesAgent.Tests
             using (TestWorld world = new TestWorld(Job(1, mails: true), Job(2, mails: true)))
             {
                 // A directory long enough to be read while the second job starts, its user last.
-                List<object> people = Enumerable.Range(0, 10000).Select(i => Document((0x1000 + i).ToString("X"), "",
-                    Item("InternetAddress", $"user{i}@example.com"), Item("FullName", "User " + i), Item("MailFile", "none"), Item("MailServer", ""))).ToList();
+                string[] noteIds = Enumerable.Range(0x1000, 10000).Select(i => i.ToString("X")).Concat(new[] { "900" }).ToArray();
+                List<object> people = noteIds.Take(10000).Select(id => Document(id, "",
+                    Item("InternetAddress", $"user{id}@example.com"), Item("FullName", "User " + id), Item("MailFile", "none"), Item("MailServer", ""))).ToList();
                 people.Add(Document("900", "", Item("InternetAddress", Email), Item("FullName", "John Doe"), Item("MailFile", "one"), Item("MailServer", "")));
-                world.UseNotesData(Database("names.nsf", new[] { View("($VIMPeople)", Enumerable.Range(0, 10000).Select(i => (0x1000 + i).ToString("X")).Concat(new[] { "900" }).ToArray()) }, people.ToArray()),
+                world.UseNotesData(Database("names.nsf", new[] { View("($VIMPeople)", noteIds) }, people.ToArray()),
                     Database("one", new[] { View("($Inbox)", "100") }, Mail("100", "In")));
                 // The directory is cached for the process: read it anew for this test only.
                 FieldInfo directory = typeof(LotusLayer).GetField("_contactDictionnary", BindingFlags.NonPublic | BindingFlags.Static);
@@ -176,7 +177,7 @@ namespace LotusNotesAgent.Tests
             {
                 world.UseNotesData(Database("one", new[] { View("($Inbox)", "100") }, Mail("100", "In")));
                 world.Refuse(r => r.RequestUri.AbsolutePath.EndsWith(".chunkList"));
-                LotusMailbox shared = new LotusMailbox { Email = Email, DominoServer = "", NSFFilePath = "one" };
+                LotusMailbox shared = Shared("one");
 
                 world.Migrate(1, sharedMailbox: shared);
 

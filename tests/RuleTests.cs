@@ -15,11 +15,6 @@ namespace LotusNotesAgent.Tests
     /// </summary>
     public class RuleTests
     {
-        private static LotusMailbox Shared(string file)
-        {
-            return new LotusMailbox { Email = Email, DominoServer = "", NSFFilePath = file };
-        }
-
         [Fact]
         public void MailsComeFromFoldersAndTheFourSystemViewsOnlyAndBinaryPartsTurnBase64()
         {

@@ -225,6 +225,14 @@ namespace LotusNotesAgent.Tests
             return new KeyValuePair<string, object>(file, new { Title = file, Views = views, Documents = documents });
         }
 
+        /// <summary>
+        /// A local database of the test's NOTES_DATA, read as the user's shared mailbox.
+        /// </summary>
+        public static LotusMailbox Shared(string file)
+        {
+            return new LotusMailbox { Email = Email, DominoServer = "", NSFFilePath = file };
+        }
+
         public static object View(string name, params string[] noteIds)
         {
             return new { Name = name, Documents = noteIds };
