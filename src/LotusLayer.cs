@@ -41,7 +41,7 @@ namespace LotusNotesAgent
             }
         }
 
-        private static ushort _null = 0;
+        private static ushort _null = NotesEntries.NULL;
         private static ushort _updateForce = NotesEntries.UPDATE_FORCE;
 
         private uint _handleDb = NullWord;
@@ -192,7 +192,7 @@ namespace LotusNotesAgent
                     // The list and its load time are kept even when the loop stopped early on exit
                     // or skipped entries after errors.
                     _contactDictionnary = contactDictionnary;
-                    _contactDictionnaryAge = System.DateTime.Now;
+                    _contactDictionnaryAge = DateTime.Now;
                 }
                 catch
                 {
@@ -329,8 +329,8 @@ namespace LotusNotesAgent
                 InitSession(archiveDefinition.NSFFilePath, archiveDefinition.DominoServer);
                 LogMessage("Check if archive exists for mailbox : " + archiveDefinition.NSFFilePath + " on " + archiveDefinition.DominoServer, "MigrateMailbox");
 
-                NotesDatabase NotesDB = _session.GetDatabase(archiveDefinition.DominoServer, archiveDefinition.NSFFilePath);
-                return NotesDB != null;
+                NotesDatabase archiveDatabase = _session.GetDatabase(archiveDefinition.DominoServer, archiveDefinition.NSFFilePath);
+                return archiveDatabase != null;
             }
             catch (Exception)
             {
@@ -591,32 +591,32 @@ namespace LotusNotesAgent
             NotesMIMEEntity mParent = null;
           
             var sb = new StringBuilder();
-            Domino.NotesDocument Document = nsf.GetDocumentByID(noteid);
+            NotesDocument document = nsf.GetDocumentByID(noteid);
 
-            if (Document is null || Document.Items == null)
+            if (document is null || document.Items == null)
             {
                 throw new Exception("Null document");
             }
 
             //check if this email is an archived email
-            bool m_hasItem = false;
-            foreach (NotesItem item in Document.Items)
+            bool isArchivedMail = false;
+            foreach (NotesItem item in document.Items)
             {
                 if (item.Name.Equals("$$ArchivedocLink"))
                 {
-                    m_hasItem = true;
+                    isArchivedMail = true;
                     break;
                 }
             }
-            if (m_hasItem)
+            if (isArchivedMail)
             {
-                string emailId = BuildEmptyMail(Document);
-                Document = null;
+                string emailId = BuildEmptyMail(document);
+                document = null;
                 return emailId;            
                
             }
             // Get item value for each item in the document
-            foreach (NotesItem item in Document.Items)
+            foreach (NotesItem item in document.Items)
             {
                 if (item.Name.Equals("Body"))
                 {
@@ -648,16 +648,13 @@ namespace LotusNotesAgent
                     sb.Append("MIME-Version: 1.0\r\n");
 
 
-                    int iLoopIndx = 0;
                     foreach (var header in mEntity.HeaderObjects)
                     {
-                        iLoopIndx++;
                         string headerValue = header.GetHeaderValAndParams(false);
                         string headerName = header.HeaderName;
                         sb.Append(headerName + ": " + headerValue + "\r\n");
                     }
 
-                    string theText = mEntity.Encoding;
                     htmlTxt = mEntity.ContentAsText;
                     if (htmlTxt != null && htmlTxt.Trim().Length > 0)
                     {
@@ -667,7 +664,6 @@ namespace LotusNotesAgent
 
                     if (contentType.StartsWith("multipart"))
                     {
-                        var preAmble = mEntity.Preamble;
                         mChild = mEntity.GetFirstChildEntity();
                         // The walk stops after 29 child entities, so a cyclic or very deep tree
                         // cannot loop forever; the rest of such a mail is dropped.
@@ -694,7 +690,6 @@ namespace LotusNotesAgent
                                     mCHeaders = mChild.Headers;
 
                                 }
-                                preAmble = mChild.Preamble;
                                 mimeString = mChild.BoundaryStart;
                                 sb.Append(mimeString);
                                 if (!mimeString.EndsWith("\n"))
@@ -744,7 +739,7 @@ namespace LotusNotesAgent
                     }
                 }//if entity is not null
             }
-            Document = null;
+            document = null;
             return sb.ToString();
         }
 
@@ -767,7 +762,6 @@ namespace LotusNotesAgent
             
             for (int i = 0; i < arr.Length; i++)
             {
-                string s = string.Empty;
                 try
                 {                  
                     myItem = (NotesItem)arr.GetValue(i);
@@ -789,7 +783,7 @@ namespace LotusNotesAgent
                         continue;
                     }
                    
-                    string strItemName = myItem.Name.ToString().ToLower();
+                    string strItemName = myItem.Name.ToLower();
 
                     switch (strItemName)
                     {
@@ -797,16 +791,16 @@ namespace LotusNotesAgent
                             myBuilder.Subject = "{archived} " + myItem.Text;
                             break;
                         case "inetsendto":
-                            myBuilder.To.Add(new Limilabs.Mail.Headers.MailBox(GetSMTPAddresss(myItem.Text)));
+                            myBuilder.To.Add(new Limilabs.Mail.Headers.MailBox(GetSMTPAddress(myItem.Text)));
                             break;
                         case "sendto":
-                            myBuilder.To.Add(new Limilabs.Mail.Headers.MailBox(GetSMTPAddresss(myItem.Text)));
+                            myBuilder.To.Add(new Limilabs.Mail.Headers.MailBox(GetSMTPAddress(myItem.Text)));
                             break;
                         case "from":
-                            myBuilder.From.Add(new Limilabs.Mail.Headers.MailBox(GetSMTPAddresss(myItem.Text)));
+                            myBuilder.From.Add(new Limilabs.Mail.Headers.MailBox(GetSMTPAddress(myItem.Text)));
                             break;
                         case "copyto":
-                            myBuilder.Cc.Add(new Limilabs.Mail.Headers.MailBox(GetSMTPAddresss(myItem.Text)));
+                            myBuilder.Cc.Add(new Limilabs.Mail.Headers.MailBox(GetSMTPAddress(myItem.Text)));
                             break;
                         case "$abstract":
                             myBuilder.Html = myItem.Text;
@@ -862,7 +856,7 @@ namespace LotusNotesAgent
         /// Returns the directory e-mail for a Notes full name, or the input unchanged when no full
         /// name matches exactly.
         /// </summary>
-        private string GetSMTPAddresss(string notesAddress)
+        private string GetSMTPAddress(string notesAddress)
         {
             var contactInformation = _contactDictionnary.Where(c => c.FullName == notesAddress).FirstOrDefault();
             if (contactInformation != null)
@@ -886,11 +880,11 @@ namespace LotusNotesAgent
             long wholeMails = 0;
             long ignoredItems = 0;
             DateTime totalTimeOfProcess = DateTime.Now; //performance logging
-            object[] _views = (object[])_notesDB.Views;
+            object[] views = (object[])_notesDB.Views;
             NotesView notesView = null;
             NotesViewEntryCollection notesEntryCollection = null;
             LogMessage(EmailAddress + " Already migrated mails: " + _migratedItems.MailIds.Count.ToString(), "DumpMails");
-            foreach (var view in _views)
+            foreach (var view in views)
             {
                 try
                 {
@@ -933,7 +927,7 @@ namespace LotusNotesAgent
                         
 
                         var folder = foldersChunk.AddFolder(folderName, notesEntryCollection.Count);
-                        EMLsChunk emlsCunk = null;
+                        EMLsChunk emlsChunk = null;
 
                         DateTime logDate = DateTime.UtcNow;
                         LogMessage(EmailAddress + " Starting Mime conversion", "ProcessFolder");
@@ -1089,7 +1083,7 @@ namespace LotusNotesAgent
                                 {
 
                                 }
-                                if ((email) is null)
+                                if (email is null)
                                 {
                                     throw new Exception("Failed to parse EML");
                                 }
@@ -1161,16 +1155,16 @@ namespace LotusNotesAgent
                                     // A chunk is flushed to zip before it would pass 104857600
                                     // chars (100 × 1024 × 1024), so one chunk holds at most about
                                     // 100 MB of EML text plus one item.
-                                    if (emlsCunk != null)
-                                        if (emlsCunk.Size + emlString.Length > 104857600)
+                                    if (emlsChunk != null)
+                                        if (emlsChunk.Size + emlString.Length > 104857600)
                                         {
-                                            SaveToZIP(emlsCunk, chunkPrefixName);
-                                            emlsCunk = null;
+                                            SaveToZIP(emlsChunk, chunkPrefixName);
+                                            emlsChunk = null;
                                         }
-                                    if (emlsCunk == null)
-                                        emlsCunk = new EMLsChunk(_apiCall.AppSettings.ProjectId, ObjectId);
+                                    if (emlsChunk == null)
+                                        emlsChunk = new EMLsChunk(_apiCall.AppSettings.ProjectId, ObjectId);
 
-                                    emlsCunk.AddEML(folder.FolderPath, ToBase64(emlString));
+                                    emlsChunk.AddEML(folder.FolderPath, ToBase64(emlString));
                                     itemsExported++;
                                     wholeMails = wholeMails + 1;
                                     // ignoredItems also grows for exported mails; it is used below
@@ -1207,10 +1201,10 @@ namespace LotusNotesAgent
 
                         // The last partly filled chunk of the folder is flushed here, so no chunk
                         // ever holds mails from two folders.
-                        if (emlsCunk != null)
+                        if (emlsChunk != null)
                         {
-                            SaveToZIP(emlsCunk, chunkPrefixName);
-                            emlsCunk = null;
+                            SaveToZIP(emlsChunk, chunkPrefixName);
+                            emlsChunk = null;
                         }
 
                         // The timing log fires once at least 200 items have been counted since the
@@ -1218,7 +1212,7 @@ namespace LotusNotesAgent
                         if (ignoredItems >= 200)
                         {
                             ignoredItems = 0;
-                            LogMessage(wholeMails + " mails read in " + System.Math.Round((DateTime.Now - totalTimeOfProcess).TotalMinutes, 3) + " minutes.", "DumpMails");
+                            LogMessage(wholeMails + " mails read in " + Math.Round((DateTime.Now - totalTimeOfProcess).TotalMinutes, 3) + " minutes.", "DumpMails");
                         }
 
                         //flush memory
@@ -1254,8 +1248,8 @@ namespace LotusNotesAgent
             {
                 LogMessage($"{EmailAddress} Save folders chunk to zip | Folder path: {_folderPrefix} | Prefix: {chunkPrefixName} | Count: {foldersChunk.Folders.Count}", "DumpMails");
                 foldersChunk.SaveToZip(_folderPrefix, chunkPrefixName);
-                EMLsChunk occ = new EMLsChunk(_apiCall.AppSettings.ProjectId, ObjectId);
-                occ.SaveCount(_folderPrefix, chunkPrefixName, wholeMails);
+                EMLsChunk mailCountChunk = new EMLsChunk(_apiCall.AppSettings.ProjectId, ObjectId);
+                mailCountChunk.SaveCount(_folderPrefix, chunkPrefixName, wholeMails);
             }
             LogMessage($"{EmailAddress} {wholeMails} mails read from {foldersChunk.Folders.Count} folders in {Math.Round((DateTime.Now - totalTimeOfProcess).TotalMinutes, 3)} minutes.", "DumpMails");
         }
@@ -1351,7 +1345,7 @@ namespace LotusNotesAgent
                         &&
                         !String.IsNullOrEmpty(document.GetFirstItem(fieldName).Text))
             {
-                return document.GetFirstItem(fieldName).Text.ToString();
+                return document.GetFirstItem(fieldName).Text;
             }
             return string.Empty;
 
@@ -1563,7 +1557,7 @@ namespace LotusNotesAgent
         {
             var sourceTimeZone = MaasDate.FirstOlsonTimeZoneToTimeZoneInfo(timeZone);
             var cDateTime = Convert.ToDateTime(strDateTime);
-            return DateTime.SpecifyKind(cDateTime - sourceTimeZone.GetUtcOffset(cDateTime), DateTimeKind.Utc); ;
+            return DateTime.SpecifyKind(cDateTime - sourceTimeZone.GetUtcOffset(cDateTime), DateTimeKind.Utc);
         }
         /// <summary>
         /// Sets the start and end of both event models from the first value of a ";"-joined list.
@@ -1649,10 +1643,8 @@ namespace LotusNotesAgent
                 return null;
             }
 
-            string strRemind_before = string.Empty;
-            string strRemind_beforeUnits = string.Empty;
+            string strStartTimeZone = string.Empty;
 
-            string strRepeatUnit = string.Empty;
             string strRepeatFor = string.Empty;
             string strRepeatUntil = string.Empty;
             string strRepeatInterval = string.Empty;
@@ -1697,7 +1689,7 @@ namespace LotusNotesAgent
                         continue;
                     }
                     
-                    s = myItem.Name.ToString();
+                    s = myItem.Name;
                     switch (s.ToLower())
                     {
                         case "room":
@@ -1716,35 +1708,10 @@ namespace LotusNotesAgent
                                 objCalendarEvent.Location = myItem.Text;
                             }
                             break;
-                        case "startdate":
-                            string strStartDate = myItem.Text;
-                            foreach (var varValue in myItem.Values)
-                            {
-                                strStartDate = varValue.ToString();
-                            }
-                            break;
                         case "starttimezone":
-                            // The StartTimeZone text is held in strRemind_beforeUnits and read
-                            // later as the zone.
-                            strRemind_beforeUnits = myItem.Text;
-                            break;
-                        case "starttime":
-                            string strstarttime = myItem.Text;
-                            break;
-
-                        case "enddate":
-                            string strEndDate = myItem.Text;
-                            foreach (var varValue in myItem.Values)
-                            {
-                                strEndDate = varValue.ToString();
-
-                            }
-                            break;
-                        case "endtime":
-                            string strendtime = myItem.Text;
+                            strStartTimeZone = myItem.Text;
                             break;
                         case "startdatetime":
-                            string strDateTimeS = myItem.Text;
                             foreach (var varValue in myItem.Values)
                             {
                                 strDateTimeStart = strDateTimeStart + varValue.ToString() + ";";
@@ -1756,7 +1723,6 @@ namespace LotusNotesAgent
 
                             break;
                         case "enddatetime":
-                            string strDateTimeE = myItem.Text;
                             foreach (var varValue in myItem.Values)
                             {
                                 strDateTimeEnd = strDateTimeEnd + varValue.ToString() + ";";
@@ -1886,9 +1852,9 @@ namespace LotusNotesAgent
                 appointmentType = EventEntryType.Single;
             }
             
-            Ical.Net.CalendarComponents.CalendarEvent cevent = new CalendarEvent();
-            Ical.Net.DataTypes.RecurrencePattern recurrencePattern = null;
-            Ical.Net.DataTypes.PeriodList multipleRecurrenceDate = null;
+            CalendarEvent cevent = new CalendarEvent();
+            RecurrencePattern recurrencePattern = null;
+            PeriodList multipleRecurrenceDate = null;
             cevent.Summary = objCalendarEvent.Title;
             cevent.Location = objCalendarEvent.Location;
             cevent.Description = objCalendarEvent.Description;
@@ -1912,10 +1878,10 @@ namespace LotusNotesAgent
 
                 //strip extra values from timezone field
 
-                var timeZoneIndex = strRemind_beforeUnits.LastIndexOf("=");
+                var timeZoneIndex = strStartTimeZone.LastIndexOf("=");
                 if (timeZoneIndex > 0)
                 {
-                    timeZone = strRemind_beforeUnits.Substring(timeZoneIndex+1);
+                    timeZone = strStartTimeZone.Substring(timeZoneIndex+1);
                 }
 
                 // Unresolved zone names fall back to "Romance".
@@ -1960,7 +1926,7 @@ namespace LotusNotesAgent
                                 recurrencePattern = new RecurrencePattern(Ical.Net.FrequencyType.Yearly);
                                 break;
                             case "c":
-                                multipleRecurrenceDate = new Ical.Net.DataTypes.PeriodList();
+                                multipleRecurrenceDate = new PeriodList();
                                 break;
 
                         }
@@ -1969,7 +1935,7 @@ namespace LotusNotesAgent
                     {
                         // With no repeat unit, both an empty pattern and a date list are made, so
                         // explicit instance dates are still added below.
-                        multipleRecurrenceDate = new Ical.Net.DataTypes.PeriodList();
+                        multipleRecurrenceDate = new PeriodList();
                         recurrencePattern = new RecurrencePattern();//set default irregular recurrence
                     }
                     int iRepeatInterval;
@@ -2017,7 +1983,7 @@ namespace LotusNotesAgent
                             {
                                 DateTime dateparsed = Convert.ToDateTime(str);
                                 {
-                                    if (multipleRecurrenceDate is null) { multipleRecurrenceDate = new Ical.Net.DataTypes.PeriodList(); }
+                                    if (multipleRecurrenceDate is null) { multipleRecurrenceDate = new PeriodList(); }
                                     multipleRecurrenceDate.Add(new CalDateTime(dateparsed));
                                 }
                             }
@@ -2050,9 +2016,9 @@ namespace LotusNotesAgent
             SerializationContext ctx = new SerializationContext();
             var factory = new SerializerFactory();
             var serializer = factory.Build(cevent.GetType(), ctx) as IStringSerializer;
-            var nn = serializer.SerializeToString(cevent);
+            var icsText = serializer.SerializeToString(cevent);
             // The status text is forced to upper case in the serialized iCalendar.
-            objCalendarEvent.ICSEvent = nn.Replace("STATUS:Confirmed", "STATUS:CONFIRMED");
+            objCalendarEvent.ICSEvent = icsText.Replace("STATUS:Confirmed", "STATUS:CONFIRMED");
             if (!string.IsNullOrEmpty(document.UniversalID))
             {
                 objCalendarEvent.ID = document.UniversalID;
@@ -2088,13 +2054,13 @@ namespace LotusNotesAgent
                 {
                     try
                     {
-                        string emailAddress = GetSMTPAddresss(strAtt);                      
+                        string emailAddress = GetSMTPAddress(strAtt);                      
 
                         if (!listEmail.Contains(emailAddress.ToLower()))
                         {
                             r.Mail = emailAddress;
                             r.Name = strAtt;
-                            Ical.Net.DataTypes.Attendee attendee = new Ical.Net.DataTypes.Attendee("MAILTO:" + emailAddress);
+                            Attendee attendee = new Attendee("MAILTO:" + emailAddress);
                             attendee.CommonName = strAtt;
                             attendee.Role = "REQ-PARTICIPANT";
                             entry.Attendees.Add(attendee);
@@ -2288,8 +2254,8 @@ namespace LotusNotesAgent
                     SerializationContext ctx = new SerializationContext();
                     var factory = new SerializerFactory();
                     var serializer = factory.Build(cevent.GetType(), ctx) as IStringSerializer;
-                    var nn = serializer.SerializeToString(cevent);
-                    cEvent.ICSEvent = nn.Replace("STATUS:Confirmed", "STATUS:CONFIRMED");
+                    var icsText = serializer.SerializeToString(cevent);
+                    cEvent.ICSEvent = icsText.Replace("STATUS:Confirmed", "STATUS:CONFIRMED");
                     objCalendarEventList.Add(cEvent);
                     j++;
                 }
@@ -2326,8 +2292,8 @@ namespace LotusNotesAgent
             {
                 return;
             }
-            ContactsChunk saveFile = null;
-            int saveCount = 0;
+            ContactsChunk contactsChunk = null;
+            int contactFileNumber = 0;
             NotesViewEntryCollection notesEntryCollection = notesContactView.AllEntries;            
 
             if (notesEntryCollection == null)
@@ -2369,19 +2335,19 @@ namespace LotusNotesAgent
                         TraceLayerMail(objContact.DisplayName + " already migrated");
                         continue;                       
                     }
-                    if (saveFile == null)
+                    if (contactsChunk == null)
                     {
-                        saveFile = new ContactsChunk(_apiCall.AppSettings.ProjectId, ObjectId);
+                        contactsChunk = new ContactsChunk(_apiCall.AppSettings.ProjectId, ObjectId);
                     }
                     wholeContact = wholeContact + 1;
-                    saveFile.Items.Add(objContact);                    
+                    contactsChunk.Items.Add(objContact);                    
 
                     // A chunk is written once it passes 100 items.
-                    if (saveFile.Items.Count > 100)
+                    if (contactsChunk.Items.Count > 100)
                     {
-                        saveFile.SaveToZip(_folderPrefix, chunkPrefixName, saveCount);
-                        saveCount++;
-                        saveFile = null;
+                        contactsChunk.SaveToZip(_folderPrefix, chunkPrefixName, contactFileNumber);
+                        contactFileNumber++;
+                        contactsChunk = null;
                     }
 
                 }
@@ -2392,15 +2358,15 @@ namespace LotusNotesAgent
             }
             LogMessage(notesEntryCollection.Count + " Contacts Read.", "DumpContacts");
            
-            if (saveFile != null && saveFile.Items.Count > 0)
+            if (contactsChunk != null && contactsChunk.Items.Count > 0)
             {
-                saveFile.SaveToZip(_folderPrefix, chunkPrefixName, saveCount);
+                contactsChunk.SaveToZip(_folderPrefix, chunkPrefixName, contactFileNumber);
             }
 
             if (wholeContact > 0)
             {
-                saveFile = new ContactsChunk(_apiCall.AppSettings.ProjectId, ObjectId);
-                saveFile.SaveCount(_folderPrefix, chunkPrefixName, contactEntryCount);
+                contactsChunk = new ContactsChunk(_apiCall.AppSettings.ProjectId, ObjectId);
+                contactsChunk.SaveCount(_folderPrefix, chunkPrefixName, contactEntryCount);
             }
         }
 
@@ -2411,7 +2377,6 @@ namespace LotusNotesAgent
         private SydedexMailContact GetPhysicalAddress(string type)
         {
             var objPhysicalAddress = new SydedexMailContact();
-            var strType = string.Empty;
 
             switch (type.ToLower())
             {
@@ -2460,10 +2425,10 @@ namespace LotusNotesAgent
             var currentMailContact = new SydedexMailContact();
             var emailAddresses = new System.Collections.ObjectModel.Collection<string>();
 
-            var scMailContact = GetPhysicalAddress("work");
-            var scMailContact2 = GetPhysicalAddress("home");
+            var workAddress = GetPhysicalAddress("work");
+            var homeAddress = GetPhysicalAddress("home");
 
-            bool isValidPhysicalAddress = false;
+            bool isValidContact = false;
 
             for (int i = 0; i < arr.Length; i++)
             {
@@ -2480,7 +2445,7 @@ namespace LotusNotesAgent
                         {
                             continue;
                         }
-                        var s = myItem.Name.ToString();
+                        var s = myItem.Name;
 
                         if (string.IsNullOrEmpty(s))
                         {
@@ -2495,105 +2460,105 @@ namespace LotusNotesAgent
                         {
                             case "firstname":
                                 currentMailContact.FirstName = myItem.Text;
-                                isValidPhysicalAddress = true;
+                                isValidContact = true;
                                 break;
                             case "lastname":
-                                currentMailContact.LastName = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                currentMailContact.LastName = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "middleinitial":
-                                currentMailContact.DisplayName = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                currentMailContact.DisplayName = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "companyname":
-                                currentMailContact.Company = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                currentMailContact.Company = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "jobtitle":
-                                currentMailContact.JobTitle = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                currentMailContact.JobTitle = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "website":
-                                currentMailContact.WWWPage = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                currentMailContact.WWWPage = myItem.Text;
+                                isValidContact = true;
                                 break;
 
                             case "cellphonenumber":
-                                currentMailContact.MobilePhone = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                currentMailContact.MobilePhone = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "officephonenumber":
-                                currentMailContact.BusinessPhone = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                currentMailContact.BusinessPhone = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "officefaxphonenumber":
-                                currentMailContact.Fax = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                currentMailContact.Fax = myItem.Text;
+                                isValidContact = true;
                                 break;                    
                             case "phonenumber":
-                                currentMailContact.HomePhone = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                currentMailContact.HomePhone = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "mailaddress":
-                                emailAddresses.Add(myItem.Text.ToString());
-                                isValidPhysicalAddress = true;
+                                emailAddresses.Add(myItem.Text);
+                                isValidContact = true;
                                 break;
                             case "homeemail":
-                                emailAddresses.Add(myItem.Text.ToString());
-                                isValidPhysicalAddress = true;
+                                emailAddresses.Add(myItem.Text);
+                                isValidContact = true;
                                 break;
                             case "work1email":
-                                emailAddresses.Add(myItem.Text.ToString());
-                                isValidPhysicalAddress = true;
+                                emailAddresses.Add(myItem.Text);
+                                isValidContact = true;
                                 break;
                             case "work2email":
-                                emailAddresses.Add(myItem.Text.ToString());
-                                isValidPhysicalAddress = true;
+                                emailAddresses.Add(myItem.Text);
+                                isValidContact = true;
                                 break;
                             case "schoolemail":
-                                emailAddresses.Add(myItem.Text.ToString());
-                                isValidPhysicalAddress = true;
+                                emailAddresses.Add(myItem.Text);
+                                isValidContact = true;
                                 break;
 
                             case "officestreetaddress":
 
-                                scMailContact.Street = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                workAddress.Street = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "officezip":
-                                scMailContact.PostalCode = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                workAddress.PostalCode = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "officecity":
-                                scMailContact.City = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                workAddress.City = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "officecountry":
-                                scMailContact.Country = myItem.Text.ToString();
+                                workAddress.Country = myItem.Text;
                                 break;
                             case "officestate":
-                                scMailContact.State = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                workAddress.State = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "streetaddress":
-                                scMailContact2.Street = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                homeAddress.Street = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "zip":
-                                scMailContact2.PostalCode = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                homeAddress.PostalCode = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "city":
-                                scMailContact2.City = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                homeAddress.City = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "country":
-                                scMailContact2.Country = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                homeAddress.Country = myItem.Text;
+                                isValidContact = true;
                                 break;
                             case "state":
-                                scMailContact2.State = myItem.Text.ToString();
-                                isValidPhysicalAddress = true;
+                                homeAddress.State = myItem.Text;
+                                isValidContact = true;
                                 break;
                         }
 
@@ -2607,11 +2572,11 @@ namespace LotusNotesAgent
 
 
 
-            if (isValidPhysicalAddress)
+            if (isValidContact)
             {
                 //save all values to main contact
-                AddContactAddress(ref currentMailContact, scMailContact);
-                AddContactAddress(ref currentMailContact, scMailContact2);
+                AddContactAddress(ref currentMailContact, workAddress);
+                AddContactAddress(ref currentMailContact, homeAddress);
                 currentMailContact.EmailAddresses = emailAddresses;
                 if (!string.IsNullOrEmpty(document.UniversalID))
                 {
@@ -2632,13 +2597,13 @@ namespace LotusNotesAgent
         /// </summary>
         private bool FindID(string id, string kind)
         {
-            var rIds = string.Empty;
+            var foundId = string.Empty;
             switch (kind)
             {
                 case "mail":
                     TraceLayerMail(_migratedItems.MailIds.Count + " mails already migrated");
-                    rIds = _migratedItems.MailIds.Find(str => str == id);
-                    if (!string.IsNullOrEmpty(rIds))
+                    foundId = _migratedItems.MailIds.Find(str => str == id);
+                    if (!string.IsNullOrEmpty(foundId))
                     {
                         return true;
                     }
@@ -2646,20 +2611,20 @@ namespace LotusNotesAgent
                 case "appointment":
                     TraceLayerMail(_migratedItems.AppointementIds.Count + " appointments already migrated");
                     
-                    rIds = _migratedItems.AppointementIds.Find(str => str == id);
-                    TraceLayerMail("Finding appointment Id  = " + rIds);
+                    foundId = _migratedItems.AppointementIds.Find(str => str == id);
+                    TraceLayerMail("Finding appointment Id  = " + foundId);
                     TraceLayerMail("------------------------------------------------------------------------");
-                    if (!string.IsNullOrEmpty(rIds))
+                    if (!string.IsNullOrEmpty(foundId))
                     {
                         return true;
                     }
                     break;
                 case "contact":
                     TraceLayerMail(_migratedItems.ContactIds.Count + " contacts already migrated");
-                    rIds = _migratedItems.ContactIds.Find(str => str == id);
-                    TraceLayerMail("Finding contact Id  = " + rIds);
+                    foundId = _migratedItems.ContactIds.Find(str => str == id);
+                    TraceLayerMail("Finding contact Id  = " + foundId);
                     TraceLayerMail("------------------------------------------------------------------------");
-                    if (!string.IsNullOrEmpty(rIds))
+                    if (!string.IsNullOrEmpty(foundId))
                     {
                         return true;
                     }
