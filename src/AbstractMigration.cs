@@ -397,9 +397,9 @@ namespace LotusNotesAgent
         /// Should be implemented in parent class and load NSF FW
         /// Create a new session with database
         /// </summary>
-        /// <param name="param1"></param>
-        /// <param name="param2"></param>
-        internal abstract void InitSession(string param1, string param2);
+        /// <param name="nsfFile"></param>
+        /// <param name="serverName"></param>
+        internal abstract void InitSession(string nsfFile, string serverName);
 
         /// <summary>
         /// Dump a mailbox

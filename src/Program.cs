@@ -248,11 +248,10 @@ namespace LotusNotesAgent
                         LotusMailbox lotusMailbox = new LotusMailbox();
                         lotusMailbox.Email = elements[0];
 
-                        string val = elements[1];
                         bool networkFile = false;
                         // Any text other than true or false (case-insensitive) leaves networkFile
                         // false.
-                        bool.TryParse(val, out networkFile);
+                        bool.TryParse(elements[1], out networkFile);
                         lotusMailbox.NetworkFile = networkFile;
 
                         lotusMailbox.DominoServer = elements[2];
@@ -448,7 +447,7 @@ namespace LotusNotesAgent
                 }
                 catch (Exception ex)
                 {
-                    TraceError("Error during LogInformation", ex, "DoWorkLotus"); ;
+                    TraceError("Error during LogInformation", ex, "DoWorkLotus");
                 }
 
                 _apiCall.UpdateMigrationStatus(job.ObjectId, JobStatus.Working).Wait();

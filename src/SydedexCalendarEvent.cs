@@ -59,27 +59,27 @@ namespace LotusNotesAgent
         public void ConvertToICS()
         {
 
-            RecurrencePattern Rule = null;
+            RecurrencePattern rule = null;
 
             if (!string.IsNullOrEmpty(ICSEvent))
             {
                 // Splitting on both CR and LF with empty entries removed handles CRLF and LF input
                 // alike.
                 var lines = ICSEvent.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
-                bool go = false;
+                bool inEvent = false;
                 foreach (var line in lines)
                 {
                     // Only lines from the first VEVENT on are scanned for a rule; a later RRULE
                     // line replaces an earlier one.
                     if (line.StartsWith("BEGIN:VEVENT"))
                     {
-                        go = true;
+                        inEvent = true;
                     }
-                    if (go)
+                    if (inEvent)
                     {
                         if (line.StartsWith("RR"))
                         {
-                            Rule = new RecurrencePattern(line);
+                            rule = new RecurrencePattern(line);
                         }
                     }
                 }
@@ -97,9 +97,9 @@ namespace LotusNotesAgent
             evt.Organizer = new Organizer("mailto:" + Organizer);
             evt.Location = Location;
             evt.Status = Status == CalendarEventStatus.Cancelled ? "CANCELLED" : "CONFIRMED";
-            if (Rule != null)
+            if (rule != null)
             {
-                evt.RecurrenceRules.Add(Rule);
+                evt.RecurrenceRules.Add(rule);
             }
             foreach (CalendarUser attendee in Recipients)
             {

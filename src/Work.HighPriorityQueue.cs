@@ -10,7 +10,7 @@ namespace LotusNotesAgent
         public HighPriorityQueue() : base(new ReverseComparer()) { }
         public HighPriorityQueue(int capacity) : base(new ReverseComparer(), capacity) { }
 
-        protected HighPriorityQueue(System.Collections.ArrayList Core, System.Collections.IComparer Comp, bool Copy) : base(Core, Comp, Copy) { }
+        protected HighPriorityQueue(ArrayList Core, IComparer Comp, bool Copy) : base(Core, Comp, Copy) { }
 
         /// <summary>
         /// The wrapper shares the original inner list rather than copying it, so locking applies
