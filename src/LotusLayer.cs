@@ -1865,11 +1865,11 @@ namespace LotusNotesAgent
 
             // Both attendee lists are merged; GetListAttendees marks all of them REQ-PARTICIPANT
             // and drops repeated addresses.
-            var mandatoryAttendees = strInetRequiredNames.Split(';').ToList();
-            var optionalAttendees = strRequiredAttendees.Split(';').ToList();
-            mandatoryAttendees.AddRange(optionalAttendees);
+            var inetRequiredAttendees = strInetRequiredNames.Split(';').ToList();
+            var requiredAttendees = strRequiredAttendees.Split(';').ToList();
+            inetRequiredAttendees.AddRange(requiredAttendees);
             
-            var recipients = GetListAttendees(mandatoryAttendees, ref cevent);
+            var recipients = GetListAttendees(inetRequiredAttendees, ref cevent);
             objCalendarEvent.Recipients = recipients;
 
             try
